@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media.Imaging;
+using System.Windows.Controls;
+
+using GraphicsUtilities.WriteableBitmapUtils;
+
+namespace WpfPaintUtils.PaintCommands
+{
+  class DrawPixelsCommand : IPaintCommand
+  {
+    Image drawingImage;
+    Dictionary<int, int> pixelDifferenceImage;
+
+    public DrawPixelsCommand(Image drawingImage, WriteableBitmap original)
+    {
+      this.drawingImage = drawingImage;
+      pixelDifferenceImage = (this.drawingImage.Source as WriteableBitmap).ComputePixelDifference(original);
+    }
+
+    public void Execute()
+    {
+      //we already drew on to drawingImage before
+    }
+
+    public void Undo()
+    {
+      WriteableBitmap bitmap = (drawingImage.Source as WriteableBitmap);
+
+      bitmap.RestorePixelDifference(pixelDifferenceImage);
+    }
+  }
+}
