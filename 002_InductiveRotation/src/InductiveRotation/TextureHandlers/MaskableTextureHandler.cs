@@ -1,6 +1,5 @@
 using GraphicsUtilities.SlimDXUtils;
 using SlimDX.Direct3D11;
-using SlimDX.Windows;
 using System;
 using System.Collections.Generic;
 using System.IO;

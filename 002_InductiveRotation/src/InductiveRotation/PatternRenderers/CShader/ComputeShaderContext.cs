@@ -6,10 +6,8 @@ using SlimDX;
 using SlimDX.D3DCompiler;
 using SlimDX.Direct3D11;
 using SlimDX.DXGI;
-using SlimDX.Windows;
 using Buffer = SlimDX.Direct3D11.Buffer;
 using Device = SlimDX.Direct3D11.Device;
-using Factory = SlimDX.DXGI.Factory;
 using Resource = SlimDX.Direct3D11.Resource;
 
 namespace InductiveRotation.PatternRenderers.CShader {

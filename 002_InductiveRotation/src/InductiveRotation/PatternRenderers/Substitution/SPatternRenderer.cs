@@ -3,7 +3,6 @@ using System.Linq;
 using SlimDX.Direct3D11;
 using SlimDX;
 using GraphicsUtilities.SlimDXUtils;
-using GraphicsUtilities.Renderer.Cameras;
 using GraphicsUtilities.MathUtils;
 using InductiveRotation.PatternRenderers.AbstractRenderers;
 using InductiveRotation.PatternRenderers.RenderingHelpers;

@@ -2,7 +2,6 @@ using System;
 using GraphicsUtilities.SlimDXUtils;
 using InductiveRotation.Cameras;
 using InductiveRotation.PatternRenderers.RenderingHelpers;
-using InductiveRotation.Properties;
 using InductiveRotation.TextureHandlers;
 using SlimDX;
 using SlimDX.D3DCompiler;

@@ -1,0 +1,44 @@
+// Part of the SlimDX stand-in (see Math.cs): "compiling" reads the shader's source, as nothing runs it here.
+using System;
+using System.IO;
+
+namespace SlimDX.D3DCompiler
+{
+    [Flags]
+    public enum ShaderFlags { None = 0, OptimizationLevel3 = 1 << 15 }
+
+    [Flags]
+    public enum EffectFlags { None = 0 }
+
+    public class ShaderBytecode : IDisposable
+    {
+        private ShaderBytecode(byte[] data)
+        {
+        }
+
+        public static ShaderBytecode CompileFromFile(string fileName, string profile, ShaderFlags shaderFlags, EffectFlags effectFlags)
+        {
+            return new ShaderBytecode(File.ReadAllBytes(fileName));
+        }
+
+        public static ShaderBytecode CompileFromFile(string fileName, string entryPoint, string profile, ShaderFlags shaderFlags, EffectFlags effectFlags)
+        {
+            return new ShaderBytecode(File.ReadAllBytes(fileName));
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ShaderSignature : IDisposable
+    {
+        public ShaderSignature(ShaderBytecode data)
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

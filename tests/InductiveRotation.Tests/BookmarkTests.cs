@@ -1,0 +1,83 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using InductiveRotation.Bookmarks;
+using InductiveRotation.PatternRenderers;
+using InductiveRotation.PatternRenderers.CShader;
+using InductiveRotation.PatternRenderers.Iterative;
+using InductiveRotation.RenderingHelpers;
+using SlimDX;
+using Xunit;
+
+namespace InductiveRotation.Tests
+{
+    public class BookmarkTests : IDisposable
+    {
+        private readonly string bookmarksFile = Path.GetTempFileName();
+
+        public BookmarkTests()
+        {
+            File.Delete(this.bookmarksFile);
+        }
+
+        public void Dispose()
+        {
+            File.Delete(this.bookmarksFile);
+        }
+
+        private static string SavedImagePath(Bookmark bookmark)
+        {
+            return new Uri(new Uri(Directory.GetCurrentDirectory()), bookmark.ImageUri).LocalPath;
+        }
+
+        [Fact]
+        public void BookmarkIsCreatedLoadedRestoredAndDeleted()
+        {
+            var device = TestDevice.Create();
+            var saved = new RenderContext { DeviceContext = device };
+            saved.Renderer = new IterativePatternRenderer(device);
+            var memory = (IterativePatternRenderer)saved.Renderer;
+            memory.Mode = 6;
+            memory.PivotStrategy = PivotStrategy.Star;
+            memory.Iterations = 3;
+            memory.Camera.Translation = new Vector2(4, -2);
+            memory.Camera.Scale = 0.5f;
+            memory.TextureHandler.UseAlphaChannel = false;
+            MemoryStream image = TestDevice.Png(Color.Blue, Color.Yellow, Color.Green);
+            memory.TextureHandler.SetTexture(image);
+            var manager = new BookmarkManager(saved);
+            manager.LoadBookmarksFromFile(this.bookmarksFile);
+
+            manager.CreateBookmark("hexagons", true);
+            Assert.True(File.Exists(this.bookmarksFile));
+            Assert.Equal(image.ToArray(), File.ReadAllBytes(SavedImagePath(manager.BookmarkList.Single())));
+
+            var restored = new RenderContext { DeviceContext = device };
+            restored.Renderer = new CSPatternRenderer(device);
+            int statusChanges = 0;
+            restored.RenderStatusChanged += () => statusChanges++;
+            var loaded = new BookmarkManager(restored);
+            loaded.LoadBookmarksFromFile(this.bookmarksFile);
+            Bookmark bookmark = loaded.BookmarkList.Single();
+            Assert.Equal("hexagons", bookmark.Title);
+
+            loaded.RestoreBookmark(bookmark);
+            var renderer = Assert.IsType<IterativePatternRenderer>(restored.Renderer);
+            Assert.Equal(3, renderer.Iterations);
+            Assert.Equal(6, renderer.Mode);
+            Assert.Equal(PivotStrategy.Star, renderer.PivotStrategy);
+            Assert.Equal(new Vector2(4, -2), renderer.Camera.Translation);
+            Assert.Equal(0.5f, renderer.Camera.Scale);
+            Assert.False(renderer.TextureHandler.UseAlphaChannel);
+            Assert.Equal(image.ToArray(), ((MemoryStream)renderer.TextureHandler.TextureStream).ToArray());
+            Assert.Equal(1, statusChanges);
+
+            loaded.DeleteBookmark(bookmark);
+            Assert.Empty(loaded.BookmarkList);
+            var reloaded = new BookmarkManager(restored);
+            reloaded.LoadBookmarksFromFile(this.bookmarksFile);
+            Assert.Empty(reloaded.BookmarkList);
+        }
+    }
+}
