@@ -73,11 +73,33 @@ namespace InductiveRotation.Tests
             Assert.Equal(image.ToArray(), ((MemoryStream)renderer.TextureHandler.TextureStream).ToArray());
             Assert.Equal(1, statusChanges);
 
+            string savedImage = SavedImagePath(bookmark);
             loaded.DeleteBookmark(bookmark);
             Assert.Empty(loaded.BookmarkList);
+            Assert.False(File.Exists(savedImage));
             var reloaded = new BookmarkManager(restored);
             reloaded.LoadBookmarksFromFile(this.bookmarksFile);
             Assert.Empty(reloaded.BookmarkList);
+        }
+
+        [Fact]
+        public void BookmarkWithoutItsImageRestoresTheRest()
+        {
+            var device = TestDevice.Create();
+            var context = new RenderContext { DeviceContext = device };
+            context.Renderer = new CSPatternRenderer(device);
+            context.Renderer.Iterations = 4;
+            var manager = new BookmarkManager(context);
+            manager.LoadBookmarksFromFile(this.bookmarksFile);
+            manager.CreateBookmark("no image", false);
+            Bookmark bookmark = manager.BookmarkList.Single();
+            Assert.Null(bookmark.ImageUri);
+
+            context.Renderer.Iterations = 7;
+            byte[] texture = ((MemoryStream)context.Renderer.TextureHandler.TextureStream).ToArray();
+            manager.RestoreBookmark(bookmark);
+            Assert.Equal(4, context.Renderer.Iterations);
+            Assert.Equal(texture, ((MemoryStream)context.Renderer.TextureHandler.TextureStream).ToArray());
         }
     }
 }

@@ -122,10 +122,10 @@ namespace InductiveRotation.Bookmarks
             }
 
             //create uri
-            Uri selectedImagePath = new Uri((new Uri(Directory.GetCurrentDirectory())), 
+            Uri selectedImagePath = bookmarkToRestore.ImageUri == null ? null : new Uri((new Uri(Directory.GetCurrentDirectory())), 
                 new Uri(bookmarkToRestore.ImageUri, UriKind.Relative));
             // valid uri
-            if (System.IO.File.Exists(selectedImagePath.AbsolutePath))
+            if (selectedImagePath != null && System.IO.File.Exists(selectedImagePath.AbsolutePath))
             {
                 //read file to stream (copy to memory).
                 FileStream fs = System.IO.File.Open(selectedImagePath.AbsolutePath, System.IO.FileMode.Open,
@@ -178,10 +178,11 @@ namespace InductiveRotation.Bookmarks
         {
             if (currentBookmark.ImageUri != null)
             {
+                string imagePath = new Uri(new Uri(Directory.GetCurrentDirectory()), currentBookmark.ImageUri).AbsolutePath;
                 if (currentBookmark.ImageUri.Contains("saveImages") &&
-                    System.IO.File.Exists(currentBookmark.ImageUri))
+                    System.IO.File.Exists(imagePath))
                 {
-                    File.Delete(currentBookmark.ImageUri);
+                    File.Delete(imagePath);
                 }
             }
 
