@@ -9,7 +9,6 @@ using System.Windows.Shapes;
 
 using WpfPaintUtils.PaintCommands;
 
-using WpfPaintUtils.Converters;
 using WpfPaintUtils.Windows;
 
 namespace WpfPaintUtils.States {

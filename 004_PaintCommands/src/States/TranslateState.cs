@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows;
 using System.Windows.Media;
 
-using GraphicsUtilities.Brushes;
 using WpfPaintUtils.PaintCommands;
 
 

@@ -421,6 +421,12 @@ namespace WpfPaintUtils.Windows
                 currentState.HandleMouseEnterEvent(e);
         }
 
+        private void canvas_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            if (currentState != null)
+                currentState.HandleSizeChangedEvent(e);
+        }
+
         private void CreateNewImage(object sender, ExecutedRoutedEventArgs e)
         {
             ResizeWindow resizeWnd = new ResizeWindow(this);
