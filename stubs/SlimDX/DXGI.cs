@@ -1,4 +1,6 @@
 // Part of the SlimDX stand-in (see Math.cs): the DXGI members the project names.
+using System;
+
 namespace SlimDX.DXGI
 {
     public enum Format { Unknown = 0, R32G32_Float = 16, R8G8B8A8_UNorm = 28, B8G8R8A8_UNorm = 87 }
@@ -29,6 +31,22 @@ namespace SlimDX.DXGI
         }
 
         public void Present(int syncInterval, PresentFlags flags)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The DXGI side of a Direct3D 11 resource; with no GPU, its shared handle is zero.
+    /// </summary>
+    public class Resource : IDisposable
+    {
+        public Resource(SlimDX.Direct3D11.Resource resource)
+        {
+        }
+
+        public IntPtr SharedHandle { get { return IntPtr.Zero; } }
+
+        public void Dispose()
         {
         }
     }

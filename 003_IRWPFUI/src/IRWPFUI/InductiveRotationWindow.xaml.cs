@@ -30,6 +30,7 @@ namespace IRWPFUserInterface
     using System.Windows.Media;
     using WpfPaintUtils.Windows;
     using Vector2 = SlimDX.Vector2;
+    using RenderContext = InductiveRotation.RenderingHelpers.RenderContext;
 
     /// <summary>
     /// The inductive rotation window.
@@ -165,11 +166,11 @@ namespace IRWPFUserInterface
             Point position = e.GetPosition(this.SlimDXImage);
             if (e.Delta > 0)
             {
-                this.renderContext.Renderer.Camera.ZoomToPosition(new Vector2((float)this.SlimDXImage.Width, (float)this.SlimDXImage.Height), new Vector2((float)position.X, (float)position.Y), (float)(((CameraSettings)this.FindResource("CameraSettings")).ZoomFactor));
+                this.renderContext.Renderer.Camera.ZoomToPosition(new Vector2((float)position.X, (float)position.Y), (float)(((CameraSettings)this.FindResource("CameraSettings")).ZoomFactor));
             }
             else
             {
-                this.renderContext.Renderer.Camera.ZoomToPosition(new Vector2((float)this.SlimDXImage.Width, (float)this.SlimDXImage.Height), new Vector2((float)position.X, (float)position.Y), 1f / (float)((CameraSettings)this.FindResource("CameraSettings")).ZoomFactor);
+                this.renderContext.Renderer.Camera.ZoomToPosition(new Vector2((float)position.X, (float)position.Y), 1f / (float)((CameraSettings)this.FindResource("CameraSettings")).ZoomFactor);
             }
 
             this.CreateCamPosString();
