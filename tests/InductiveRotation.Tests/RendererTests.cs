@@ -117,5 +117,20 @@ namespace InductiveRotation.Tests
             Assert.Equal(1679616 * 6, draw.VertexCount);
             Assert.Equal((maxTiles - 1679616) * 6, draw.StartVertex);
         }
+
+        [Fact]
+        public void ResizingTheViewportGivesTheRendererABackBufferOfTheNewSize()
+        {
+            var context = TestDevice.Create();
+            var renderer = new SPatternRenderer(context);
+            Matrix wide = ((InductiveRotation.Cameras.Camera2D)renderer.Camera).PerspectiveMatrix;
+
+            context.ResizeDeviceViewport(300, 600);
+            Assert.Equal(300, renderer.BackBufferTexture.Description.Width);
+            Assert.Equal(600, renderer.BackBufferTexture.Description.Height);
+            Assert.NotEqual(wide, ((InductiveRotation.Cameras.Camera2D)renderer.Camera).PerspectiveMatrix);
+            renderer.Render();
+            Assert.Single(TestDevice.DrawsOn(context, renderer.BackBufferTexture));
+        }
     }
 }
