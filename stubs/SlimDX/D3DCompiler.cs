@@ -12,18 +12,15 @@ namespace SlimDX.D3DCompiler
 
     public class ShaderBytecode : IDisposable
     {
-        private ShaderBytecode(byte[] data)
-        {
-        }
-
         public static ShaderBytecode CompileFromFile(string fileName, string profile, ShaderFlags shaderFlags, EffectFlags effectFlags)
         {
-            return new ShaderBytecode(File.ReadAllBytes(fileName));
+            File.ReadAllBytes(fileName);
+            return new ShaderBytecode();
         }
 
         public static ShaderBytecode CompileFromFile(string fileName, string entryPoint, string profile, ShaderFlags shaderFlags, EffectFlags effectFlags)
         {
-            return new ShaderBytecode(File.ReadAllBytes(fileName));
+            return CompileFromFile(fileName, profile, shaderFlags, effectFlags);
         }
 
         public void Dispose()

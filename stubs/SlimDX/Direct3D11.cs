@@ -482,13 +482,23 @@ namespace SlimDX.Direct3D11
         }
     }
 
-    public class EffectMatrixVariable
+    /// <summary>
+    /// A typed view of an effect variable: each view reads and writes the variable's one value.
+    /// </summary>
+    public abstract class EffectVariableView
     {
-        private readonly EffectVariable variable;
+        protected readonly EffectVariable variable;
 
-        internal EffectMatrixVariable(EffectVariable variable)
+        internal EffectVariableView(EffectVariable variable)
         {
             this.variable = variable;
+        }
+    }
+
+    public class EffectMatrixVariable : EffectVariableView
+    {
+        internal EffectMatrixVariable(EffectVariable variable) : base(variable)
+        {
         }
 
         public void SetMatrix(Matrix matrix)
@@ -502,13 +512,10 @@ namespace SlimDX.Direct3D11
         }
     }
 
-    public class EffectResourceVariable
+    public class EffectResourceVariable : EffectVariableView
     {
-        private readonly EffectVariable variable;
-
-        internal EffectResourceVariable(EffectVariable variable)
+        internal EffectResourceVariable(EffectVariable variable) : base(variable)
         {
-            this.variable = variable;
         }
 
         public void SetResource(ShaderResourceView view)
@@ -522,13 +529,10 @@ namespace SlimDX.Direct3D11
         }
     }
 
-    public class EffectScalarVariable
+    public class EffectScalarVariable : EffectVariableView
     {
-        private readonly EffectVariable variable;
-
-        internal EffectScalarVariable(EffectVariable variable)
+        internal EffectScalarVariable(EffectVariable variable) : base(variable)
         {
-            this.variable = variable;
         }
 
         public void Set(bool value)
@@ -542,13 +546,10 @@ namespace SlimDX.Direct3D11
         }
     }
 
-    public class EffectVectorVariable
+    public class EffectVectorVariable : EffectVariableView
     {
-        private readonly EffectVariable variable;
-
-        internal EffectVectorVariable(EffectVariable variable)
+        internal EffectVectorVariable(EffectVariable variable) : base(variable)
         {
-            this.variable = variable;
         }
 
         public void Set(Vector2 value)

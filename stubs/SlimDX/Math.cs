@@ -42,11 +42,6 @@ namespace SlimDX
         {
             return new Vector2(value.X / scale, value.Y / scale);
         }
-
-        public override string ToString()
-        {
-            return string.Format("X:{0} Y:{1}", this.X, this.Y);
-        }
     }
 
     public struct Vector3
