@@ -53,6 +53,33 @@ namespace InductiveRotation.Tests
             Assert.False(buffer.HasUndoCommands);
         }
 
+        private class ClearingCommand : IPaintCommand
+        {
+            public UndoBuffer Buffer;
+
+            public void Execute()
+            {
+                this.Buffer.Clear();
+            }
+
+            public void Undo()
+            {
+            }
+        }
+
+        [Fact]
+        public void RedoOfACommandThatClearsTheBufferKeepsIt()
+        {
+            var buffer = new UndoBuffer();
+            var duplicate = new ClearingCommand { Buffer = buffer };
+            buffer.AddCommand(duplicate);
+
+            buffer.UndoCommand();
+            buffer.RedoCommand();
+            Assert.False(buffer.HasRedoCommands);
+            Assert.True(buffer.HasUndoCommands);
+        }
+
         [Fact]
         public void AtMostThirtyCommandsAreKept()
         {

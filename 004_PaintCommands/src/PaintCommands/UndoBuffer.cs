@@ -37,9 +37,10 @@ namespace WpfPaintUtils.PaintCommands {
     /// Restores the furtherst back undone <see cref="IPaintCommand"/> in the <see cref="redoCommandList"/>.
     /// </summary>
     public void RedoCommand() {
-      redoCommandList.Last.Value.Execute();
-      AddCommand(redoCommandList.Last.Value, false);
+      IPaintCommand command = redoCommandList.Last.Value;
       redoCommandList.RemoveLast();
+      command.Execute();
+      AddCommand(command, false);
     }
 
     /// <summary>
