@@ -11,6 +11,7 @@ namespace WpfPaintUtils.PaintCommands
   {
     Image drawingImage;
     Dictionary<int, int> pixelDifferenceImage;
+    Dictionary<int, int> strokePixels;
 
     public DrawPixelsCommand(Image drawingImage, WriteableBitmap original)
     {
@@ -20,14 +21,18 @@ namespace WpfPaintUtils.PaintCommands
 
     public void Execute()
     {
-      //we already drew on to drawingImage before
+      //we already drew on to drawingImage before, unless Undo took the stroke away
+      if (strokePixels != null)
+        (drawingImage.Source as WriteableBitmap).RestorePixelDifference(strokePixels);
     }
 
     public void Undo()
     {
       WriteableBitmap bitmap = (drawingImage.Source as WriteableBitmap);
+      WriteableBitmap drawn = bitmap.Clone();
 
       bitmap.RestorePixelDifference(pixelDifferenceImage);
+      strokePixels = bitmap.ComputePixelDifference(drawn);
     }
   }
 }

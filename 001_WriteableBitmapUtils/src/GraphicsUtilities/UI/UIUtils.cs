@@ -19,7 +19,8 @@ namespace GraphicsUtilities.UI
             var visual = new DrawingVisual();
             using (DrawingContext context = visual.RenderOpen())
             {
-                context.DrawRectangle(new VisualBrush(element), null, new Rect(size));
+                var brush = new VisualBrush(element) { Viewbox = new Rect(size), ViewboxUnits = BrushMappingMode.Absolute };
+                context.DrawRectangle(brush, null, new Rect(size));
             }
             bitmap.Render(visual);
 

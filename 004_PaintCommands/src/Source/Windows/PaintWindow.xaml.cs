@@ -119,7 +119,8 @@ namespace WpfPaintUtils.Windows
         {
             imageStream.Position = 0;
             s.Position = 0;
-            s.CopyTo(imageStream);
+            if (s != imageStream)
+                s.CopyTo(imageStream);
 
             UIUtils.UpdateImage(canvas, drawingImage, imageStream);
 
