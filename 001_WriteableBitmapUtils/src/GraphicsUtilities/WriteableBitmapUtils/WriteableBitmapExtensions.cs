@@ -67,9 +67,9 @@ namespace GraphicsUtilities.WriteableBitmapUtils
             {
                 for (int y = 0; y < writeableBitmap.PixelHeight; y++)
                 {
-                    if (colorsOther[x + (int)writeableBitmap.Width * y] != colors[x + (int)writeableBitmap.Width * y])
+                    if (colorsOther[x + writeableBitmap.PixelWidth * y] != colors[x + writeableBitmap.PixelWidth * y])
                     {
-                        result[x + (int)writeableBitmap.Width * y] = colorsOther[x + (int)writeableBitmap.Width * y];
+                        result[x + writeableBitmap.PixelWidth * y] = colorsOther[x + writeableBitmap.PixelWidth * y];
                     }
                 }
             }
@@ -87,13 +87,13 @@ namespace GraphicsUtilities.WriteableBitmapUtils
             {
                 for (int y = 0; y < bitmap.PixelHeight; y++)
                 {
-                    if (oldColors.ContainsKey(x + (int)bitmap.Width * y))
+                    if (oldColors.ContainsKey(x + bitmap.PixelWidth * y))
                     {
-                        colorsCurrent[x + (int)bitmap.Width * y] = oldColors[x + (int)bitmap.Width * y];
+                        colorsCurrent[x + bitmap.PixelWidth * y] = oldColors[x + bitmap.PixelWidth * y];
                     }
                 }
             }
-            bitmap.WritePixels(new Int32Rect(0, 0, (int)bitmap.Width, (int)bitmap.Height), colorsCurrent, bitmap.PixelWidth * 4, 0);
+            bitmap.WritePixels(new Int32Rect(0, 0, bitmap.PixelWidth, bitmap.PixelHeight), colorsCurrent, bitmap.PixelWidth * 4, 0);
         }
 
 
@@ -143,7 +143,7 @@ namespace GraphicsUtilities.WriteableBitmapUtils
         /// <param name="targetColor">The integer representation pixel target to search for and replace when performing the fill.</param>
         private static void FloodFill(this WriteableBitmap bmp, Point pos, Color replacementColor, int targetColor, int tol = 0)
         {
-            if (pos.X < 0 || pos.Y < 0 || pos.X >= bmp.Width || pos.Y >= bmp.Height)
+            if (pos.X < 0 || pos.Y < 0 || pos.X >= bmp.PixelWidth || pos.Y >= bmp.PixelHeight)
             {
                 return;
             }
@@ -151,7 +151,7 @@ namespace GraphicsUtilities.WriteableBitmapUtils
             bmp.CopyPixels(data, bmp.PixelWidth * 4, 0);
             if (targetColor == -1)
             {
-                targetColor = data[(int)pos.X + (int)bmp.Width * (int)pos.Y];
+                targetColor = data[(int)pos.X + bmp.PixelWidth * (int)pos.Y];
             }
 
             bool[,] pixelIdx = new bool[bmp.PixelWidth, bmp.PixelHeight];
@@ -166,11 +166,11 @@ namespace GraphicsUtilities.WriteableBitmapUtils
                 var temp = queue.Dequeue();
                 var x = (int)temp.X;
                 var y = (int)temp.Y;
-                if (data[x + (int)bmp.Width * y] <= targetColor + tol &&
-                    data[x + (int)bmp.Width * y] >= targetColor - tol &&
+                if (data[x + bmp.PixelWidth * y] <= targetColor + tol &&
+                    data[x + bmp.PixelWidth * y] >= targetColor - tol &&
                     !pixelIdx[x, y])
                 {
-                    data[x + (int)bmp.Width * y] = repCol;
+                    data[x + bmp.PixelWidth * y] = repCol;
                     pixelIdx[x, y] = true;
                     if (x > 0 && !pixelIdx[x - 1, y])
                     {
@@ -193,7 +193,7 @@ namespace GraphicsUtilities.WriteableBitmapUtils
                     }
                 }
             }
-            bmp.WritePixels(new Int32Rect(0, 0, (int)bmp.Width, (int)bmp.Height), data, bmp.PixelWidth * 4, 0);
+            bmp.WritePixels(new Int32Rect(0, 0, bmp.PixelWidth, bmp.PixelHeight), data, bmp.PixelWidth * 4, 0);
         }
     }
 }
