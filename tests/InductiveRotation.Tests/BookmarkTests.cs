@@ -58,7 +58,10 @@ namespace InductiveRotation.Tests
             int statusChanges = 0;
             restored.RenderStatusChanged += () => statusChanges++;
             var loaded = new BookmarkManager(restored);
-            loaded.LoadBookmarksFromFile(this.bookmarksFile);
+            using (File.OpenRead(this.bookmarksFile))
+            {
+                loaded.LoadBookmarksFromFile(this.bookmarksFile);
+            }
             Bookmark bookmark = loaded.BookmarkList.Single();
             Assert.Equal("hexagons", bookmark.Title);
 

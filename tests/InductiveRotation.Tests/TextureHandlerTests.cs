@@ -13,7 +13,12 @@ namespace InductiveRotation.Tests
         [Fact]
         public void SetTextureUploadsThePremultipliedImage()
         {
-            var renderer = new IterativePatternRenderer(TestDevice.Create());
+            var context = TestDevice.Create();
+            IterativePatternRenderer renderer;
+            using (File.OpenRead("resources/images/pivot-default.png"))
+            {
+                renderer = new IterativePatternRenderer(context);
+            }
             renderer.TextureHandler.SetTexture(TestDevice.Png(Color.FromArgb(128, 255, 100, 0), Color.FromArgb(255, 0, 200, 40)));
 
             var view = TestDevice.EffectOf(renderer).GetVariableByName("triangleTexture").AsResource().GetResource();

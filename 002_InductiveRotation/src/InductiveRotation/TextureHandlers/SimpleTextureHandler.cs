@@ -50,7 +50,7 @@ namespace InductiveRotation.TextureHandlers
 
         public void SetDefaultTexture()
         {
-            FileStream stream = File.Open(DefaultTexturePath, FileMode.Open);
+            FileStream stream = File.OpenRead(DefaultTexturePath);
             MemoryStream memStream = new MemoryStream();
             stream.CopyTo(memStream);
             stream.Close();

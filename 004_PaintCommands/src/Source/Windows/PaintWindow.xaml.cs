@@ -131,7 +131,7 @@ namespace WpfPaintUtils.Windows
         /// <param name="fileUri">Url to the image.</param>
         public void LoadImage(Uri fileUri)
         {
-            using (FileStream fs = File.Open(Uri.UnescapeDataString(fileUri.AbsolutePath), FileMode.Open))
+            using (FileStream fs = File.OpenRead(Uri.UnescapeDataString(fileUri.AbsolutePath)))
                 LoadImage(fs);
         }
         #endregion

@@ -41,7 +41,7 @@ namespace InductiveRotation.Bookmarks
                 return;
             }
             
-            FileStream reader = File.Open(filename, FileMode.Open);
+            FileStream reader = File.OpenRead(filename);
             XmlSerializer deserializer = new XmlSerializer(typeof(ObservableCollection<Bookmark>));
 
             bookmarkList.Clear();
