@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using InductiveRotation.PatternRenderers;
 using InductiveRotation.PatternRenderers.CShader;
 using InductiveRotation.PatternRenderers.Iterative;
@@ -116,6 +117,19 @@ namespace InductiveRotation.Tests
             DrawCall draw = TestDevice.DrawsOn(context, renderer.BackBufferTexture).Single();
             Assert.Equal(1679616 * 6, draw.VertexCount);
             Assert.Equal((maxTiles - 1679616) * 6, draw.StartVertex);
+
+            renderer.Mode = 4;
+            renderer.Iterations = 10;
+            renderer.SetMode(6);
+            Assert.Equal(8, renderer.Iterations);
+            renderer.Render();
+
+            var star = new StarPivotFactory();
+            renderer.PivotFactory = star;
+            renderer.Render();
+            object computeShader = typeof(CSMemoryPatternRenderer).GetField("computeShader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(renderer);
+            var pivots = (SlimDX.Direct3D11.Buffer)typeof(ComputeShaderContext).GetField("pivotInputBuffer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(computeShader);
+            Assert.Equal(star.FindPivot(2), TestDevice.ReadVectors(pivots.Data)[2]);
         }
 
         [Fact]

@@ -123,13 +123,13 @@ namespace InductiveRotation.PatternRenderers.CShader {
 		}
 
 		public void SetMode(int mode) {
-			computeShader.Mode = mode;
+			Mode = mode;
 		}
 
 		
 		public IPivotFactory PivotFactory { 
 			get { return computeShader.PivotFactory; } 
-			set { computeShader.PivotFactory = value; } 
+			set { computeShader.PivotFactory = value; needUpdate = true; } 
 		}
 
 		
