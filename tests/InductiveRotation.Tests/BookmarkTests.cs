@@ -92,6 +92,9 @@ namespace InductiveRotation.Tests
             var context = new RenderContext { DeviceContext = device };
             context.Renderer = new CSPatternRenderer(device);
             context.Renderer.Iterations = 4;
+            var computeRenderer = (CSPatternRenderer)context.Renderer;
+            computeRenderer.HLimit = 10;
+            computeRenderer.LLimit = 5;
             var manager = new BookmarkManager(context);
             manager.LoadBookmarksFromFile(this.bookmarksFile);
             manager.CreateBookmark("no image", false);
@@ -99,10 +102,44 @@ namespace InductiveRotation.Tests
             Assert.Null(bookmark.ImageUri);
 
             context.Renderer.Iterations = 7;
+            computeRenderer.HLimit = 200;
+            computeRenderer.LLimit = 100;
             byte[] texture = ((MemoryStream)context.Renderer.TextureHandler.TextureStream).ToArray();
             manager.RestoreBookmark(bookmark);
             Assert.Equal(4, context.Renderer.Iterations);
+            Assert.Equal(5, computeRenderer.LLimit);
+            Assert.Equal(10, computeRenderer.HLimit);
             Assert.Equal(texture, ((MemoryStream)context.Renderer.TextureHandler.TextureStream).ToArray());
+        }
+
+        [Fact]
+        public void BookmarkImageIsRestoredAndDeletedInAFolderWhosePathIsEscapedInItsUri()
+        {
+            var device = TestDevice.Create();
+            var context = new RenderContext { DeviceContext = device };
+            context.Renderer = new IterativePatternRenderer(device);
+            MemoryStream image = TestDevice.Png(Color.Red);
+            context.Renderer.TextureHandler.SetTexture(image);
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bookmarks-für-" + Guid.NewGuid())).FullName;
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                var manager = new BookmarkManager(context);
+                manager.LoadBookmarksFromFile(this.bookmarksFile);
+                manager.CreateBookmark("escaped", true);
+                Bookmark bookmark = manager.BookmarkList.Single();
+
+                context.Renderer.TextureHandler.SetTexture(TestDevice.Png(Color.White));
+                manager.RestoreBookmark(bookmark);
+                Assert.Equal(image.ToArray(), ((MemoryStream)context.Renderer.TextureHandler.TextureStream).ToArray());
+                manager.DeleteBookmark(bookmark);
+                Assert.Empty(Directory.GetFiles(Path.Combine(folder, "saveImages")));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -101,6 +101,7 @@ namespace InductiveRotation.Bookmarks
             {
                 cs.HLimit = bookmarkToRestore.HBound;
                 cs.LLimit = bookmarkToRestore.LBound;
+                cs.HLimit = bookmarkToRestore.HBound; // again: it is refused at or below the lower limit it had
                 cs.UseRenderLimits = bookmarkToRestore.Boundaries;
             }
             if ((cs == null) || (!bookmarkToRestore.Boundaries))
@@ -125,10 +126,10 @@ namespace InductiveRotation.Bookmarks
             Uri selectedImagePath = bookmarkToRestore.ImageUri == null ? null : new Uri((new Uri(Directory.GetCurrentDirectory())), 
                 new Uri(bookmarkToRestore.ImageUri, UriKind.Relative));
             // valid uri
-            if (selectedImagePath != null && System.IO.File.Exists(selectedImagePath.AbsolutePath))
+            if (selectedImagePath != null && System.IO.File.Exists(selectedImagePath.LocalPath))
             {
                 //read file to stream (copy to memory).
-                FileStream fs = System.IO.File.Open(selectedImagePath.AbsolutePath, System.IO.FileMode.Open,
+                FileStream fs = System.IO.File.Open(selectedImagePath.LocalPath, System.IO.FileMode.Open,
                     System.IO.FileAccess.Read);
                 System.IO.MemoryStream imageStream = new System.IO.MemoryStream();
                 fs.CopyTo(imageStream);
@@ -178,7 +179,7 @@ namespace InductiveRotation.Bookmarks
         {
             if (currentBookmark.ImageUri != null)
             {
-                string imagePath = new Uri(new Uri(Directory.GetCurrentDirectory()), currentBookmark.ImageUri).AbsolutePath;
+                string imagePath = new Uri(new Uri(Directory.GetCurrentDirectory()), currentBookmark.ImageUri).LocalPath;
                 if (currentBookmark.ImageUri.Contains("saveImages") &&
                     System.IO.File.Exists(imagePath))
                 {
