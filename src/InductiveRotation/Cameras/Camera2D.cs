@@ -13,7 +13,7 @@ namespace InductiveRotation.Cameras
 
         private Matrix cameraPerspectiveMatrix;
 
-        private Vector2 panPosisiton = new Vector2(0.0f, 0.0f);
+        private Vector2 panPosition = new Vector2(0.0f, 0.0f);
 
         private float zoomTranslationScaling = 1.0f;
 
@@ -80,7 +80,7 @@ namespace InductiveRotation.Cameras
         /// </summary>
         public void CreateOrthoPerspectiveMatrix()
         {
-            float aspectRatio = (float)this.renderContext.Height / (float)this.renderContext.Width;
+            float aspectRatio = (float)this.renderContext.Height / this.renderContext.Width;
             if (this.renderContext.Width > this.renderContext.Height)
             {
                 this.cameraPerspectiveMatrix = Matrix.OrthoLH(1.0f, aspectRatio, 0.0f, 100.0f);
@@ -144,7 +144,7 @@ namespace InductiveRotation.Cameras
         /// </summary>
         public void BeginCameraPanning(Vector2 viewportDimensions, Vector2 screenPosition)
         {
-            this.panPosisiton = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, this.VPMatrix, screenPosition);
+            this.panPosition = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, this.VPMatrix, screenPosition);
             this.panning = true;
         }
 
@@ -165,13 +165,13 @@ namespace InductiveRotation.Cameras
             {
                 Vector2 translation = this.Translation;
                 Vector2 newPos = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, this.VPMatrix, newScreenPos);
-                Vector2 diff = newPos - this.panPosisiton;
+                Vector2 diff = newPos - this.panPosition;
                 translation.X += diff.X;
                 translation.Y += diff.Y;
 
                 Matrix viewMat = Matrix.Translation(new Vector3(diff.X, diff.Y, 0.0f)) * this.ViewMatrix;
 
-                this.panPosisiton = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, viewMat * this.PerspectiveMatrix, newScreenPos);
+                this.panPosition = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, viewMat * this.PerspectiveMatrix, newScreenPos);
 
                 this.Translation = translation;
             }

@@ -139,9 +139,9 @@ namespace InductiveRotation.Cameras
         private void ZoomOutTexture(Vector2 viewPortPosition, float factor)
         {
             textureCamera.ZoomToPosition(viewPortPosition, factor);
-            Vector2 winp = new Vector2(renderContext.Width, renderContext.Height);
-            Vector2 lower = MathHelper.ConvertWindowToCameraCoordinates(winp, textureCamera.PerspectiveMatrix, Vector2.Zero);
-            Vector2 upper = MathHelper.ConvertWindowToCameraCoordinates(winp, textureCamera.PerspectiveMatrix, winp);
+            Vector2 viewportDimensions = new Vector2(renderContext.Width, renderContext.Height);
+            Vector2 lower = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, textureCamera.PerspectiveMatrix, Vector2.Zero);
+            Vector2 upper = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, textureCamera.PerspectiveMatrix, viewportDimensions);
             Vector2 trans = textureCamera.Translation;
             lower /= textureCamera.Scale;
             upper /= textureCamera.Scale;
@@ -196,9 +196,8 @@ namespace InductiveRotation.Cameras
         public void PanCamera(Vector2 viewportDimensions, Vector2 newScreenPos)
         {
 
-            Vector2 winp = viewportDimensions;
-            Vector2 lower = MathHelper.ConvertWindowToCameraCoordinates(winp, textureCamera.PerspectiveMatrix, Vector2.Zero);
-            Vector2 upper = MathHelper.ConvertWindowToCameraCoordinates(winp, textureCamera.PerspectiveMatrix, winp);
+            Vector2 lower = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, textureCamera.PerspectiveMatrix, Vector2.Zero);
+            Vector2 upper = MathHelper.ConvertWindowToCameraCoordinates(viewportDimensions, textureCamera.PerspectiveMatrix, viewportDimensions);
 
             textureCamera.PanCamera(viewportDimensions, newScreenPos);
             Vector2 trans = textureCamera.Translation;
