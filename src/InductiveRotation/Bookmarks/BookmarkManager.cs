@@ -146,7 +146,6 @@ namespace InductiveRotation.Bookmarks
             {
                 Directory.CreateDirectory("saveImages");
             }
-            DirectoryInfo imageDir = new DirectoryInfo("saveImages");
 
             String saveFilename;
 
@@ -211,7 +210,7 @@ namespace InductiveRotation.Bookmarks
                 ImageUri = path,
                 UseMask = maskHandler == null ? false : maskHandler.UseShapeMask,
                 Mode = multiMode == null ? 0 : multiMode.Mode,
-                PivotStrategy = (PivotStrategy) (multiMode == null ? 0 : multiMode.PivotStrategy),
+                PivotStrategy = multiMode == null ? 0 : multiMode.PivotStrategy,
                 RenderType = this.renderInfo.Renderer.GetType().AssemblyQualifiedName,
                 AlphaEnable = this.renderInfo.Renderer.TextureHandler.UseAlphaChannel
             };

@@ -165,7 +165,7 @@ namespace InductiveRotation.PatternRenderers.CShader
             CreateBuffers();
             CreateLODTexture();
             CreateLODBuffers();
-            ((LODCamera2D)camera).CameraChanged += (() => { needUpdate = true; });
+            camera.CameraChanged += (() => { needUpdate = true; });
             var maskableTextureHandler = new MaskableTextureHandler(effect);
             maskableTextureHandler.TextureUpdated += (() => { needUpdate = true; });
             this.textureHandler = maskableTextureHandler;  
@@ -303,7 +303,7 @@ namespace InductiveRotation.PatternRenderers.CShader
             {
                 lodTextureVertices.Dispose();
             }
-            LODCamera2D lodCamera = this.Camera as LODCamera2D;
+            LODCamera2D lodCamera = this.camera;
 
             // Create quad filling entire screen
             DataStream ds = new DataStream(new Vector2[6] {new Vector2(lodCamera.BoundsMin, lodCamera.BoundsMax), 
@@ -406,7 +406,7 @@ namespace InductiveRotation.PatternRenderers.CShader
                 deviceContext.Device.ImmediateContext.Rasterizer.SetViewports(new Viewport(0, 0, deviceContext.Width, deviceContext.Height));
             }
             deviceContext.Device.ImmediateContext.ClearRenderTargetView(renderView, Color.Gray);
-            effect.GetVariableByName("lodMvp").AsMatrix().SetMatrix(((LODCamera2D)camera).TextureCamera.VPMatrix);
+            effect.GetVariableByName("lodMvp").AsMatrix().SetMatrix(camera.TextureCamera.VPMatrix);
             effect.GetTechniqueByName("RenderLODTexture").GetPassByIndex(0).Apply(deviceContext.Device.ImmediateContext);
             deviceContext.Device.ImmediateContext.Draw(6, 0);
             deviceContext.Device.ImmediateContext.Flush();

@@ -73,7 +73,7 @@ namespace InductiveRotation.PatternRenderers.Iterative {
             deviceContext.Device.ImmediateContext.ClearRenderTargetView(renderView, backgroundColor);
             effect.GetVariableByName("mvp").AsMatrix().SetMatrix(camera.VPMatrix);
 
-            int exclude = (int) Math.Pow(patternFactory.Mode, (double)iterationsToShow-1)*6; //since iter rendering first draws the core of the pattern, some vertices don't need to be rendered
+            int exclude = (int) Math.Pow(patternFactory.Mode, iterationsToShow-1)*6; //since iter rendering first draws the core of the pattern, some vertices don't need to be rendered
 																	
 			effect.GetTechniqueByIndex(0).GetPassByIndex(0).Apply(deviceContext.Device.ImmediateContext);
 			deviceContext.Device.ImmediateContext.Draw(exclude, model.Vertices.Count - exclude);
