@@ -58,18 +58,17 @@ namespace GraphicsUtilities.WriteableBitmapUtils
         public static Dictionary<int, int> ComputePixelDifference(this WriteableBitmap bitmap, WriteableBitmap other)
         {
             var result = new Dictionary<int, int>();
-            WriteableBitmap writeableBitmap = bitmap;
             var colors = new int[bitmap.PixelHeight * bitmap.PixelWidth];
             var colorsOther = new int[bitmap.PixelHeight * bitmap.PixelWidth];
-            writeableBitmap.CopyPixels(colors, writeableBitmap.PixelWidth * 4, 0);
-            other.CopyPixels(colorsOther, writeableBitmap.PixelWidth * 4, 0);
-            for (int x = 0; x < writeableBitmap.PixelWidth; x++)
+            bitmap.CopyPixels(colors, bitmap.PixelWidth * 4, 0);
+            other.CopyPixels(colorsOther, bitmap.PixelWidth * 4, 0);
+            for (int x = 0; x < bitmap.PixelWidth; x++)
             {
-                for (int y = 0; y < writeableBitmap.PixelHeight; y++)
+                for (int y = 0; y < bitmap.PixelHeight; y++)
                 {
-                    if (colorsOther[x + writeableBitmap.PixelWidth * y] != colors[x + writeableBitmap.PixelWidth * y])
+                    if (colorsOther[x + bitmap.PixelWidth * y] != colors[x + bitmap.PixelWidth * y])
                     {
-                        result[x + writeableBitmap.PixelWidth * y] = colorsOther[x + writeableBitmap.PixelWidth * y];
+                        result[x + bitmap.PixelWidth * y] = colorsOther[x + bitmap.PixelWidth * y];
                     }
                 }
             }
