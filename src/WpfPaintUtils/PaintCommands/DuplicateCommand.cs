@@ -25,11 +25,9 @@ namespace WpfPaintUtils.PaintCommands
     public DuplicateCommand(PaintWindow paintWindow, bool flip, bool keepSize)
     {
       mainWindow = paintWindow;
-      var canvas = mainWindow.FindName("canvas") as Canvas;
-
-      theCanvas = canvas;
-      cOldHeight = canvas.Height;
-      cOldWidth = canvas.Width;
+      theCanvas = mainWindow.FindName("canvas") as Canvas;
+      cOldHeight = theCanvas.Height;
+      cOldWidth = theCanvas.Width;
 
       this.flip = flip;
       this.keepSize = keepSize;

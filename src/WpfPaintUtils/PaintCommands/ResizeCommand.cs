@@ -35,9 +35,8 @@ namespace WpfPaintUtils.PaintCommands
     {
       if (resizeImage)
       {
-        WriteableBitmap oldBitmap = ((theCanvas.Children.OfType<Border>().First().Child as Image).Source as WriteableBitmap);
-        this.oldBitmap = oldBitmap;
-        (theCanvas.Children.OfType<Border>().First().Child as Image).Source = oldBitmap.Resize(width, height, WriteableBitmapExtensions.Interpolation.Bilinear);
+        this.oldBitmap = ((theCanvas.Children.OfType<Border>().First().Child as Image).Source as WriteableBitmap);
+        (theCanvas.Children.OfType<Border>().First().Child as Image).Source = this.oldBitmap.Resize(width, height, WriteableBitmapExtensions.Interpolation.Bilinear);
 
         mainWindow.CreatePreviewBitmap();
       }

@@ -103,8 +103,7 @@ namespace WpfPaintUtils.States {
     public void HandleMouseDownEvent(MouseEventArgs e) {
       // Set rotation center on RMB:
       if (e.RightButton == MouseButtonState.Pressed && !rotating) {
-        var center = e.GetPosition(drawingCanvas);
-        this.rotationCenter = center;
+        this.rotationCenter = e.GetPosition(drawingCanvas);
         PositionRotationCenter();
         return;
       }

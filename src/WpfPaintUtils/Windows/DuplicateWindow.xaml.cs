@@ -10,12 +10,12 @@ namespace WpfPaintUtils.Windows {
       InitializeComponent();
     }
 
-    private void Button_Click(object sender, RoutedEventArgs e) {
+    private void OkClick(object sender, RoutedEventArgs e) {
       DialogResult = true;
       Close();
     }
 
-    private void Button_Click_1(object sender, RoutedEventArgs e) {
+    private void CancelClick(object sender, RoutedEventArgs e) {
       DialogResult = false;
       Close();
     }

@@ -244,7 +244,6 @@ namespace WpfPaintUtils.Windows
         {
             if (e.MiddleButton != MouseButtonState.Pressed) return;
             cB.CaptureMouse();
-            TranslateTransform translate = (TranslateTransform)((TransformGroup)cB.RenderTransform).Children.First(tr => tr is TranslateTransform);
             canvasPanning = true;
             panStart = e.GetPosition(canvasBorder);
         }
