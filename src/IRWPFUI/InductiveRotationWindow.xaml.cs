@@ -254,8 +254,7 @@ namespace IRWPFUserInterface
                 return;
             }
 
-            var t = this.renderContext.Renderer.BackBufferTexture;
-            this.d3dImageContainer.SetBackBufferSlimDX(t);
+            this.d3dImageContainer.SetBackBufferSlimDX(this.renderContext.Renderer.BackBufferTexture);
 
             CompositionTarget.Rendering += this.OnRendering;
             this.CreateCamPosString();
@@ -283,8 +282,8 @@ namespace IRWPFUserInterface
             this.d3dImageContainer = new D3DImageSlimDX();
             this.d3dImageContainer.IsFrontBufferAvailableChanged += this.OnIsFrontBufferAvailableChanged;
             this.SlimDXImage.Source = this.d3dImageContainer;
-            this.SlimDXImage.Width = this.grid1.ActualWidth;
-            this.SlimDXImage.Height = this.grid1.ActualHeight;
+            this.SlimDXImage.Width = this.viewportGrid.ActualWidth;
+            this.SlimDXImage.Height = this.viewportGrid.ActualHeight;
 
             this.renderContext.DeviceContext = new DeviceContext((int)this.SlimDXImage.Width, (int)this.SlimDXImage.Height);
             this.renderContext.Renderer = new CSPatternRenderer(this.renderContext.DeviceContext);
@@ -340,8 +339,8 @@ namespace IRWPFUserInterface
 
             this.StopRenderingScene();
 
-            this.SlimDXImage.Width = this.grid1.ActualWidth;
-            this.SlimDXImage.Height = this.grid1.ActualHeight;
+            this.SlimDXImage.Width = this.viewportGrid.ActualWidth;
+            this.SlimDXImage.Height = this.viewportGrid.ActualHeight;
 
             if (this.SlimDXImage.Width > 0 && this.SlimDXImage.Height > 0)
             {
@@ -373,7 +372,7 @@ namespace IRWPFUserInterface
             GC.Collect();
 
             multiModeRenderer.PivotStrategy = IRModeMapper.GetStrategyFromIrMode(selectedItem);
-            this.renderContext.Renderer.TextureHandler.ShapeType = IRModeMapper.GetShapeTypeFromIrMode((IrModes)this.CmbIRMode.SelectedItem);
+            this.renderContext.Renderer.TextureHandler.ShapeType = IRModeMapper.GetShapeTypeFromIrMode(selectedItem);
 
             this.SelectMaskType();
         }
@@ -614,7 +613,7 @@ namespace IRWPFUserInterface
             using (var fileStream = File.OpenWrite(saveDlg.FileName))
             {
                 // Write visual to the stream
-                UIUtils.CreatePNGSnapShot(this.grid1, fileStream, 1);
+                UIUtils.CreatePNGSnapShot(this.viewportGrid, fileStream, 1);
             }
         }
 
@@ -629,16 +628,16 @@ namespace IRWPFUserInterface
         /// </param>
         private void SaveImageCommandCustomExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            var chooseResWindow = new ChooseResolutionWindow(this.grid1.ActualWidth, this.grid1.ActualHeight);
+            var chooseResWindow = new ChooseResolutionWindow(this.viewportGrid.ActualWidth, this.viewportGrid.ActualHeight);
 
             if (chooseResWindow.ShowDialog() == true)
             {
                 SaveFileDialog saveDlg = new SaveFileDialog { Filter = "Png File (*png)|*.png" };
                 var saveResult = saveDlg.ShowDialog();
 
-                this.grid1.Width = chooseResWindow.Dimensions[0];
-                this.grid1.Height = chooseResWindow.Dimensions[1];
-                this.grid1.UpdateLayout();
+                this.viewportGrid.Width = chooseResWindow.Dimensions[0];
+                this.viewportGrid.Height = chooseResWindow.Dimensions[1];
+                this.viewportGrid.UpdateLayout();
 
                 // Update the image to the chosen resolution
                 this.SlimDXImage.Width = chooseResWindow.Dimensions[0];
@@ -657,9 +656,9 @@ namespace IRWPFUserInterface
                 }
             }
 
-            this.grid1.Width = double.NaN;
-            this.grid1.Height = double.NaN;
-            this.grid1.UpdateLayout();
+            this.viewportGrid.Width = double.NaN;
+            this.viewportGrid.Height = double.NaN;
+            this.viewportGrid.UpdateLayout();
         }
 
         /// <summary>
@@ -773,7 +772,7 @@ namespace IRWPFUserInterface
         {
             // Initialize controls
             var multiModeRenderer = this.renderContext.Renderer as IMultiModeRenderer;
-            this.CmbIRMode.SelectedItem = multiModeRenderer == null ? IrModes.Quad : (this.CmbIRMode.SelectedItem = IRModeMapper.GetIrModeFromModeAndStrategy(multiModeRenderer.Mode, multiModeRenderer.PivotStrategy));
+            this.CmbIRMode.SelectedItem = multiModeRenderer == null ? IrModes.Quad : IRModeMapper.GetIrModeFromModeAndStrategy(multiModeRenderer.Mode, multiModeRenderer.PivotStrategy);
 
             // Since every Ir must be clickable
             this.CmbIRMode.IsEnabled = true;
@@ -968,7 +967,7 @@ namespace IRWPFUserInterface
         /// <param name="e">
         /// The <see cref="RoutedEventArgs"/> instance containing the event data.
         /// </param>
-        private void CbxNoAlpha_Checked(object sender, RoutedEventArgs e)
+        private void CbxAlpha_Checked(object sender, RoutedEventArgs e)
         {
             if (this.renderContext.Renderer != null)
             {
