@@ -59,6 +59,11 @@ namespace SlimDX.Direct3D11
 
         internal DataStream MappedData { get; set; }
 
+        /// <summary>
+        /// Whether Dispose was called, which frees the resource on a GPU.
+        /// </summary>
+        public bool IsDisposed { get; private set; }
+
         public static T FromSwapChain<T>(SwapChain swapChain, int index) where T : Resource
         {
             throw new NotSupportedException("The SlimDX stand-in has no swap chain.");
@@ -66,6 +71,7 @@ namespace SlimDX.Direct3D11
 
         public void Dispose()
         {
+            this.IsDisposed = true;
         }
     }
 

@@ -62,8 +62,10 @@ namespace InductiveRotation.Tests
             Assert.Equal(
                 File.ReadAllBytes("resources/images/hexagon-stencil.png"),
                 effect.GetVariableByName("maskTexture").AsResource().GetResource().Resource.Data);
+            Resource hexagonMask = effect.GetVariableByName("maskTexture").AsResource().GetResource().Resource;
             handler.ShapeType = ShapeType.Star;
             Assert.True(effect.GetVariableByName("useMaskTexture").AsScalar().GetBool());
+            Assert.True(hexagonMask.IsDisposed);
             handler.ShapeType = ShapeType.Quad;
             Assert.False(effect.GetVariableByName("useMaskTexture").AsScalar().GetBool());
             handler.ShapeType = ShapeType.Star;

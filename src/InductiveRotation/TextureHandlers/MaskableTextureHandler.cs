@@ -71,6 +71,14 @@ namespace InductiveRotation.TextureHandlers
         {
             if (useMask && shapeType != ShapeType.Quad)
             {
+                if (maskResourceView != null)
+                {
+                    maskResourceView.Dispose();
+                }
+                if (maskTexture != null)
+                {
+                    maskTexture.Dispose();
+                }
                 maskTexture = Texture2D.FromFile(effect.Device, maskPathDict[shapeType]);
                 maskResourceView = new ShaderResourceView(effect.Device, maskTexture);
                 effect.GetVariableByName("maskTexture").AsResource().SetResource(maskResourceView);

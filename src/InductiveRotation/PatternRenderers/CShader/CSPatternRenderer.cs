@@ -330,7 +330,7 @@ namespace InductiveRotation.PatternRenderers.CShader
                 new Vector2(1, 1),
                 new Vector2(0, 0)},
             true, false);
-            ds.Position = 0;
+            ds2.Position = 0;
             this.lodTextureTexCoords = new Buffer(deviceContext.Device, ds2, new BufferDescription
             {
                 BindFlags = BindFlags.VertexBuffer,
