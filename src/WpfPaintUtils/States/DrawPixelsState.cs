@@ -55,6 +55,11 @@ namespace WpfPaintUtils.States
 
     public void HandleMouseUpEvent(MouseEventArgs e)
     {
+      if (!this.drawing)
+      {
+        return;
+      }
+
       this.drawing = false;
       IPaintCommand newCommand = new DrawPixelsCommand(this.drawingImage, this.original);
       newCommand.Execute();

@@ -131,7 +131,7 @@ namespace WpfPaintUtils.Windows
         /// <param name="fileUri">Url to the image.</param>
         public void LoadImage(Uri fileUri)
         {
-            using (FileStream fs = File.OpenRead(Uri.UnescapeDataString(fileUri.AbsolutePath)))
+            using (FileStream fs = File.OpenRead(fileUri.LocalPath))
                 LoadImage(fs);
         }
         #endregion
@@ -302,7 +302,7 @@ namespace WpfPaintUtils.Windows
         {
             if (saveUri != null)
             {
-                using (FileStream fs = File.Open(Uri.UnescapeDataString(saveUri.AbsolutePath), FileMode.Create))
+                using (FileStream fs = File.Open(saveUri.LocalPath, FileMode.Create))
                 {
 
                     HideCanvasHelpers();
