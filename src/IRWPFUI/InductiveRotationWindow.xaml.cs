@@ -313,6 +313,7 @@ namespace IRWPFUserInterface
         /// </param>
         private void WindowClosing(object sender, CancelEventArgs e)
         {
+            this.StopRenderingScene();
             if (this.d3dImageContainer != null)
             {
                 this.d3dImageContainer.Dispose();
@@ -585,11 +586,14 @@ namespace IRWPFUserInterface
                 this.SlimDXImage.Arrange(new Rect(new Point(printCap.PageImageableArea.OriginWidth, printCap.PageImageableArea.OriginHeight), sz));
 
                 printDialog.PrintVisual(this.SlimDXImage, "Print Image");
-
-                this.SlimDXImage.LayoutTransform = new ScaleTransform(1.0, 1.0);
             }
-            catch
+            catch (Exception exception)
             {
+                MessageBox.Show(exception.Message, "Print Image", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                this.SlimDXImage.LayoutTransform = new ScaleTransform(1.0, 1.0);
             }
         }
 
@@ -610,7 +614,7 @@ namespace IRWPFUserInterface
                 return;
             }
 
-            using (var fileStream = File.OpenWrite(saveDlg.FileName))
+            using (var fileStream = File.Create(saveDlg.FileName))
             {
                 // Write visual to the stream
                 UIUtils.CreatePNGSnapShot(this.viewportGrid, fileStream, 1);
@@ -648,7 +652,7 @@ namespace IRWPFUserInterface
 
                 if (saveResult == true)
                 {
-                    using (var fileStream = File.OpenWrite(saveDlg.FileName))
+                    using (var fileStream = File.Create(saveDlg.FileName))
                     {
                         // Write visual to the stream
                         UIUtils.CreatePNGSnapShot(this.SlimDXImage, fileStream, 1);
@@ -923,18 +927,21 @@ namespace IRWPFUserInterface
         {
             try
             {
-                FileStream fileStream = new FileStream(Uri.UnescapeDataString(texturePath), FileMode.Open, FileAccess.Read);
+                FileStream fileStream = new FileStream(texturePath, FileMode.Open, FileAccess.Read);
 
                 // Create new memory stream since fileStream will get closed
                 var memoryStream = new MemoryStream();
-                fileStream.CopyTo(memoryStream);
-                fileStream.Close();
+                using (fileStream)
+                {
+                    fileStream.CopyTo(memoryStream);
+                }
                 this.renderContext.Renderer.TextureHandler.SetTexture(memoryStream);
                 Dispatcher.Invoke(
                     new Action<Stream>((Application.Current as App).PaintWindow.LoadImage), this.renderContext.Renderer.TextureHandler.TextureStream);
             }
-            catch
+            catch (Exception exception)
             {
+                MessageBox.Show(exception.Message, "Load Image", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
