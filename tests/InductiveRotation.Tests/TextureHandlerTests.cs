@@ -59,10 +59,8 @@ namespace InductiveRotation.Tests
             handler.ShapeType = ShapeType.Hexagon;
             handler.UseShapeMask = true;
             Assert.True(effect.GetVariableByName("useMaskTexture").AsScalar().GetBool());
-            Assert.Equal(
-                File.ReadAllBytes("resources/images/hexagon-stencil.png"),
-                effect.GetVariableByName("maskTexture").AsResource().GetResource().Resource.Data);
             Resource hexagonMask = effect.GetVariableByName("maskTexture").AsResource().GetResource().Resource;
+            Assert.Equal(File.ReadAllBytes("resources/images/hexagon-stencil.png"), hexagonMask.Data);
             handler.ShapeType = ShapeType.Star;
             Assert.True(effect.GetVariableByName("useMaskTexture").AsScalar().GetBool());
             Assert.True(hexagonMask.IsDisposed);
